@@ -1,0 +1,29 @@
+using System;
+using System.ServiceModel.Description;
+using System.ServiceModel.Dispatcher;
+
+namespace WcfCachingBehavior
+{
+    /// <summary>
+    /// Operation attribute that clears cached results before the operation runs.
+    /// </summary>
+    public class ExpiryBehavior : OperationBehaviorAttributebase
+    {
+        Type[] _WcfMonitorTypes;
+        public ExpiryBehavior(Type[] WcfMonitorTypes)
+        {
+            _WcfMonitorTypes = WcfMonitorTypes;
+        }
+
+        #region IOperationBehavior
+
+
+        public override void ApplyDispatchBehavior(OperationDescription operationDescription, DispatchOperation dispatchOperation)
+        {
+            // No key generators are passed, so this operation's arguments must all be value types
+            // or strings.
+            dispatchOperation.Invoker = new ExpiryOperationInvoker(dispatchOperation.Invoker, operationDescription.Name,null,_WcfMonitorTypes);
+        }
+        #endregion
+    }
+}
