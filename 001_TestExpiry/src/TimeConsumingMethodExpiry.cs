@@ -47,12 +47,12 @@ namespace TestExpiry {
         static void Main(string[] args)
         {
            
-            var baseAddress = "net.pipe://localhost/whatever";
+            var baseAddress = "net.tcp://localhost:8733/whatever";
             Stopwatch stopwatch = null;
             using (var host = new ServiceHost(typeof(TestService), new System.Uri(baseAddress)))
             {
                 host.Open();
-                var proxy = ChannelFactory<ITestService>.CreateChannel(new NetNamedPipeBinding(), new System.ServiceModel.EndpointAddress(new Uri(baseAddress)));
+                var proxy = ChannelFactory<ITestService>.CreateChannel(new NetTcpBinding(), new System.ServiceModel.EndpointAddress(new Uri(baseAddress)));
                 // Only the first call should take about 2000 ms; later calls showing much shorter
                 // times come from the cache.
                 for (int i = 0; i < 5; i++)

@@ -20,7 +20,7 @@ namespace WcfCachingBehavior
         /// keyGeneratorTypes must cover every non-value, non-string parameter type, or key building
         /// throws at call time; WcfMonitorTypes may be null.
         /// </summary>
-        public CachingBehavior(double cachingInMinutes, Type[] keyGeneratorTypes, Type[] WcfMonitorTypes)
+        public CachingBehavior(double cachingInMinutes, Type[] keyGeneratorTypes, params Type[] WcfMonitorTypes)
         {
             _cachingInMinutes = cachingInMinutes;
             _WcfMonitorTypes = WcfMonitorTypes;

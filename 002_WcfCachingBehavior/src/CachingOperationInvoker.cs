@@ -64,11 +64,9 @@ namespace WcfCachingBehavior
                     // Subscribes this invoker, so the handler below removes the cached keys once
                     // the monitor expires.
                     monitor.Expired += monitor_Expired; //attaches monitor expiration to method to run when monitor expires
-                        DependencyManager.GetOrAdd(monitor);
+                        monitor = (WcfMonitor)DependencyManager.GetOrAdd(monitor);
                     List<string> keys = new List<string>();
-                    // GetOrAdd returns the stored list when an equal monitor key already exists,
-                    // but the key is added to the new local list, which is then lost.
-                    _monitors.GetOrAdd(monitor, keys);
+                    keys = _monitors.GetOrAdd(monitor, keys);
                     keys.Add(key);
                      }
             }

@@ -10,15 +10,11 @@ namespace WcfCachingBehavior
         static ConcurrentDictionary<string, WcfMonitorbase> _allDependencies = new ConcurrentDictionary<string, WcfMonitorbase>();
 
         /// <summary>
-        /// Returns the stored monitor for a new key; for a key already present, returns the
-        /// argument itself rather than the stored one.
+        /// Returns the monitor stored for the UniqueKey, storing the argument when the key is new.
         /// </summary>
         public static WcfMonitorbase GetOrAdd(WcfMonitorbase depedency)
         {
-            // ContainsKey then GetOrAdd is not atomic, but GetOrAdd alone keeps the entry unique.
-            if (!_allDependencies.ContainsKey(depedency.UniqueKey))
-                return _allDependencies.GetOrAdd(depedency.UniqueKey, depedency);
-            return depedency;
+            return _allDependencies.GetOrAdd(depedency.UniqueKey, depedency);
         }
 
 

@@ -10,7 +10,7 @@ namespace WcfCachingBehavior
     public class ExpiryBehavior : OperationBehaviorAttributebase
     {
         Type[] _WcfMonitorTypes;
-        public ExpiryBehavior(Type[] WcfMonitorTypes)
+        public ExpiryBehavior(params Type[] WcfMonitorTypes)
         {
             _WcfMonitorTypes = WcfMonitorTypes;
         }
