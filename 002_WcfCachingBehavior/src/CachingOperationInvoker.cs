@@ -65,8 +65,7 @@ namespace WcfCachingBehavior
                     // the monitor expires.
                     monitor.Expired += monitor_Expired; //attaches monitor expiration to method to run when monitor expires
                         monitor = (WcfMonitor)DependencyManager.GetOrAdd(monitor);
-                    List<string> keys = new List<string>();
-                    keys = _monitors.GetOrAdd(monitor, keys);
+                    List<string> keys = _monitors.GetOrAdd(monitor, new List<string>());
                     keys.Add(key);
                      }
             }
