@@ -2,6 +2,7 @@ using System;
 using System.Runtime.Serialization;
 using System.ServiceModel;
 using System.Threading;
+using System.ServiceModel.Dispatcher;
 using WcfCachingBehavior.Base;
 using Xunit;
 
@@ -37,7 +38,7 @@ namespace WcfCachingBehavior.Tests
     public interface ICacheService
     {
         [OperationContract]
-        string Get(int id, string tag, out int runs);
+        string Get(string id, string tag, out int runs);
         [OperationContract]
         int Brief(int id);
         [OperationContract]
@@ -52,9 +53,10 @@ namespace WcfCachingBehavior.Tests
     public class CacheService : ICacheService
     {
         public static int Runs;
+        public static Action DuringUpdate = () => { };
 
         [CachingBehavior(5, null, typeof(Orders))]
-        public string Get(int id, string tag, out int runs)
+        public string Get(string id, string tag, out int runs)
         {
             runs = ++Runs;
             return tag + runs;
@@ -81,6 +83,7 @@ namespace WcfCachingBehavior.Tests
         [ExpiryBehavior(typeof(Orders))]
         public void Update()
         {
+            DuringUpdate();
         }
     }
 
@@ -111,13 +114,18 @@ namespace WcfCachingBehavior.Tests
         public void SameArgumentsReturnCachedResultAndOutputs()
         {
             int runs, cachedRuns;
-            var result = _proxy.Get(1, "same", out runs);
-            Assert.Equal(result, _proxy.Get(1, "same", out cachedRuns));
+            var result = _proxy.Get("1", "same", out runs);
+            Assert.Equal(result, _proxy.Get("1", "same", out cachedRuns));
             Assert.Equal(runs, cachedRuns);
             Assert.Equal(runs, CacheService.Runs);
 
-            Assert.NotEqual(result, _proxy.Get(2, "same", out cachedRuns));
+            Assert.NotEqual(result, _proxy.Get("2", "same", out cachedRuns));
             Assert.Equal(runs + 1, CacheService.Runs);
+
+            Assert.NotEqual(_proxy.Get("a,b", "c", out runs), _proxy.Get("a", "b,c", out runs));
+            var none = _proxy.Get("n", null, out runs);
+            Assert.Equal(none, _proxy.Get("n", null, out runs));
+            Assert.NotEqual(none, _proxy.Get("n", "", out runs));
         }
 
         [Fact]
@@ -144,16 +152,26 @@ namespace WcfCachingBehavior.Tests
         public void ExpiryClearsEveryResultTiedToItsMonitor()
         {
             int runs;
-            var first = _proxy.Get(3, "x", out runs);
-            var second = _proxy.Get(4, "y", out runs);
+            var first = _proxy.Get("3", "x", out runs);
+            var second = _proxy.Get("4", "y", out runs);
             var carl = _proxy.Who(new Person { Name = "carl" });
+            var other = new ServiceHost(typeof(CacheService));
+            other.AddServiceEndpoint(typeof(ICacheService), new BasicHttpBinding(), "http://localhost:8742/cache");
+            other.Open();
+            other.Close();
 
             _proxy.Update();
             Assert.Equal(0, DependencyManager.Count);
 
-            Assert.NotEqual(first, _proxy.Get(3, "x", out runs));
-            Assert.NotEqual(second, _proxy.Get(4, "y", out runs));
+            Assert.NotEqual(first, _proxy.Get("3", "x", out runs));
+            Assert.NotEqual(second, _proxy.Get("4", "y", out runs));
             Assert.NotEqual(carl, _proxy.Who(new Person { Name = "carl" }));
+
+            var who = ((ChannelDispatcher)_host.ChannelDispatchers[0]).Endpoints[0].DispatchRuntime.Operations["Who"].Invoker;
+            string dan = null;
+            CacheService.DuringUpdate = () => { object[] outputs; dan = (string)who.Invoke(new CacheService(), new object[] { new Person { Name = "dan" } }, out outputs); };
+            _proxy.Update();
+            Assert.NotEqual(dan, _proxy.Who(new Person { Name = "dan" }));
         }
     }
 }

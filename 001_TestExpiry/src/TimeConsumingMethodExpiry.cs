@@ -76,6 +76,7 @@ namespace TestExpiry {
                 }
                 // Reports how many cache dependencies remain after the updates.
                 Console.WriteLine("Count==={0}",DependencyManager.Count);
+                ((IClientChannel)proxy).Close();
                 host.Close();
             }
             Console.WriteLine("Hit Enter to Terminate!!");

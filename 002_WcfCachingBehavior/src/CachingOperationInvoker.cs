@@ -15,10 +15,9 @@ namespace WcfCachingBehavior
         double _cachingInMinutes;
         string _operationName;
         /// <summary>
-        /// Static and shared by every instance, yet the constructor replaces it, so each new
-        /// invoker drops earlier associations.
+        /// Static and shared by every instance, so a monitor's keys from every invoker stay together.
         /// </summary>
-        static ConcurrentDictionary<WcfMonitor, List<string>> _monitors;
+        static ConcurrentDictionary<WcfMonitor, List<string>> _monitors = new ConcurrentDictionary<WcfMonitor, List<string>>();
 
 
         public CachingOperationInvoker(IOperationInvoker invoker, double cachingInMinutes, string operationName,Type[] keyGeneratorTypes,Type[] WcfMonitorTypes)
@@ -26,19 +25,16 @@ namespace WcfCachingBehavior
         {
             _cachingInMinutes = cachingInMinutes;
             _operationName = operationName;
-            _monitors = new ConcurrentDictionary<WcfMonitor, List<string>>();
         }
 
         public override Object Invoke(Object instance, Object[] inputs, out Object[] outputs)
         {
             var key = this.GenerateKey(instance, inputs);
 
-            // Contains and the read below are separate steps, so an entry that expires in between
-            // is read as null and the cast fails.
-            if (this.CacheProvider.Contains(key))
+            // One read, so an entry that expires meanwhile is a miss rather than a null.
+            var cachedItem = (Object[])this.CacheProvider[key];
+            if (null != cachedItem)
             {
-                var cachedItem = (Object[])this.CacheProvider[key];
-
                 // Cached entries are { return value, out-parameter array }, as stored by the Add
                 // below.
                 var result = cachedItem[0];
@@ -66,7 +62,8 @@ namespace WcfCachingBehavior
                     monitor.Expired += monitor_Expired; //attaches monitor expiration to method to run when monitor expires
                         monitor = (WcfMonitor)DependencyManager.GetOrAdd(monitor);
                     List<string> keys = _monitors.GetOrAdd(monitor, new List<string>());
-                    keys.Add(key);
+                    lock (keys)
+                        keys.Add(key);
                      }
             }
             
@@ -82,6 +79,7 @@ namespace WcfCachingBehavior
           var m =  (WcfMonitorbase)DependencyManager.GetOrAdd((WcfMonitor)sender);
           _monitors.TryGetValue((WcfMonitor)m, out keys);
           if (null != keys)
+                 lock (keys)
                  {
                      foreach(string k in keys)
                      {

@@ -5,7 +5,7 @@ using System.ServiceModel.Dispatcher;
 namespace WcfCachingBehavior
 {
     /// <summary>
-    /// Operation attribute that clears cached results before the operation runs.
+    /// Operation attribute that clears cached results once the operation has run.
     /// </summary>
     public class ExpiryBehavior : OperationBehaviorAttributebase
     {

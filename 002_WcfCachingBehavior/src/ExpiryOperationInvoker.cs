@@ -16,12 +16,13 @@ namespace WcfCachingBehavior
         }
        
         /// <summary>
-        /// Clears entries before calling the real operation, so a call made afterwards re-runs it
-        /// instead of reading stale results.
+        /// Clears entries after calling the real operation, so a call made afterwards, or one that
+        /// cached during it, re-runs it instead of reading stale results.
         /// </summary>
         public override object Invoke(object instance, object[] inputs, out object[] outputs)
         {
             var key = this.GenerateKey(instance, inputs);
+            var result = base.Invoke(instance, inputs, out outputs);
             
             //Delete Key-Association
             if (this.CacheProvider.Contains(key))
@@ -42,7 +43,7 @@ namespace WcfCachingBehavior
                 }
             }
 
-            return base.Invoke(instance, inputs, out outputs);
+            return result;
         }
 
         

@@ -59,8 +59,7 @@ namespace WcfCachingBehavior
         protected string GenerateKey(object instance, object[] inputs)
         {
             StringBuilder keyBuilder = new StringBuilder();
-            // A null instance or a null argument throws NullReferenceException here or at
-            // parameter.GetType().
+            // A null instance throws NullReferenceException here.
             keyBuilder.Append(instance.GetType().FullName);
             keyBuilder.Append(".");
             keyBuilder.Append(_operationName);
@@ -68,11 +67,11 @@ namespace WcfCachingBehavior
 
             foreach (object parameter in inputs)
             {
-                // Value types and strings are appended with their ToString text, each followed by
-                // a comma, e.g. inputs (5, "a") give "5,a,".
-                if (parameter is ValueType || parameter is string)
+                // Null is appended as "\0", value types and strings as their ToString text with "\"
+                // and "," escaped, each followed by a comma, e.g. inputs (5, "a,b") give "5,a\,b,".
+                if (null == parameter || parameter is ValueType || parameter is string)
                 {
-                    keyBuilder.Append(parameter);
+                    keyBuilder.Append(null == parameter ? @"\0" : parameter.ToString().Replace(@"\", @"\\").Replace(",", @"\,"));
                     keyBuilder.Append(",");
                 }
                 else
@@ -90,9 +89,9 @@ namespace WcfCachingBehavior
                         var keyGenerator = Activator.CreateInstance(keyGeneratorType);
                         MethodInfo generateKeyMethod = keyGeneratorType.GetMethod("GetKey");
                         object key = generateKeyMethod.Invoke(keyGenerator, new object[]{parameter});
-                    // Generator keys get no separator, so the generator's output must be
-                    // unambiguous by itself.
-                    keyBuilder.Append(key);
+                    // Generator keys are escaped and separated the same way.
+                    keyBuilder.Append(Convert.ToString(key).Replace(@"\", @"\\").Replace(",", @"\,"));
+                    keyBuilder.Append(",");
                     
                 }
             }
