@@ -158,7 +158,7 @@ namespace WcfCachingBehavior.Tests
             var other = new ServiceHost(typeof(CacheService));
             other.AddServiceEndpoint(typeof(ICacheService), new BasicHttpBinding(), "http://localhost:8742/cache");
             other.Open();
-            other.Close();
+            other.Abort();
 
             _proxy.Update();
             Assert.Equal(0, DependencyManager.Count);
