@@ -37,18 +37,16 @@ namespace WcfCachingBehavior
             {
                 // Cached entries are { return value, out-parameter array }, as stored by the Add
                 // below.
-                var result = cachedItem[0];
                 outputs = (Object[])cachedItem[1];
 
-                return result;
+                return cachedItem[0];
             }
 
             var resultNotCached = base.Invoke(instance, inputs, out outputs);
 
-            var policy = this.GetPolicy();
             // Add leaves an existing entry unchanged when another request stored the same key
             // first.
-            this.CacheProvider.Add(key, new Object[] { resultNotCached, outputs }, policy);
+            this.CacheProvider.Add(key, new Object[] { resultNotCached, outputs }, this.GetPolicy());
 
             //Register for dependency if any other monitors are configured .
             // determine if there is a monitor defined, if there is then associating this invocation with the monitor
@@ -73,10 +71,10 @@ namespace WcfCachingBehavior
         //Method to remove cahce with key association when monitor expires.
        void monitor_Expired(object sender, EventArgs e)
 	   {
-		  List<string> keys = new List<string>();
+		  List<string> keys;
           // Resolves the sender through DependencyManager so the lookup uses the registered
           // instance.
-          var m =  (WcfMonitorbase)DependencyManager.GetOrAdd((WcfMonitor)sender);
+          var m =  DependencyManager.GetOrAdd((WcfMonitor)sender);
           _monitors.TryGetValue((WcfMonitor)m, out keys);
           if (null != keys)
                  lock (keys)
@@ -91,13 +89,11 @@ namespace WcfCachingBehavior
         {
             // Absolute expiry: the entry is dropped after the set minutes however often it is
             // read.
-            var policy = new CacheItemPolicy
+            return new CacheItemPolicy
             {
                 AbsoluteExpiration = DateTime.Now.AddMinutes(this._cachingInMinutes),
                 RemovedCallback = OnItemRemoved
             };
-
-            return policy;
         }
 
 
