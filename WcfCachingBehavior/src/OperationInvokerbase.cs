@@ -85,10 +85,10 @@ namespace WcfCachingBehavior
                     // SingleOrDefault also throws when two generators handle the same type.
                     if (null == keyGeneratorType)
                         throw new InvalidOperationException(string.Format("There is no Key Generator provided for type {0}", parameterType.FullName));
-                        // use the KeyGenerator to give us the cache key for the parameter
-                        var keyGenerator = Activator.CreateInstance(keyGeneratorType);
-                        MethodInfo generateKeyMethod = keyGeneratorType.GetMethod("GetKey");
-                        object key = generateKeyMethod.Invoke(keyGenerator, new object[]{parameter});
+                    // use the KeyGenerator to give us the cache key for the parameter
+                    var keyGenerator = Activator.CreateInstance(keyGeneratorType);
+                    MethodInfo generateKeyMethod = keyGeneratorType.GetMethod("GetKey");
+                    object key = generateKeyMethod.Invoke(keyGenerator, new object[]{parameter});
                     // Generator keys are escaped and separated the same way.
                     keyBuilder.Append(Convert.ToString(key).Replace(@"\", @"\\").Replace(",", @"\,"));
                     keyBuilder.Append(",");
