@@ -28,10 +28,10 @@ namespace WcfCachingBehavior
         /// </summary>
         public static WcfMonitorbase Remove(string depedencyKey)
         {
-            WcfMonitorbase _deletedDepedency = null;
+            WcfMonitorbase deletedDepedency;
 
-            _allDependencies.TryRemove(depedencyKey, out _deletedDepedency);
-            return _deletedDepedency;
+            _allDependencies.TryRemove(depedencyKey, out deletedDepedency);
+            return deletedDepedency;
         }
 
 
